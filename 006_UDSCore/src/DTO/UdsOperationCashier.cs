@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+
+namespace UDS.Core.DTO
+{
+    /// <summary>
+    /// Built only when a cashier id is present. The external id is the cashier id used by the
+    /// register.
+    /// </summary>
+    public class UDsOperationCashier : UDS.Core.Interfaces.IUDsOperationCashier
+    {
+        [JsonProperty("externalId")]
+        public string ExternalId { get; set; }
+
+        [JsonProperty("name")]
+        public string Name { get; set; }
+    }
+}
