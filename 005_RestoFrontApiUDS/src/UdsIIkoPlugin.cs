@@ -1,4 +1,5 @@
 using Resto.Front.Api.Attributes;
+using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.UI;
 using System;
 using System.Reactive.Disposables;
@@ -54,10 +55,11 @@ namespace Resto.Front.Api.UDS
             {
                 //==== регистрируем платежное средства
                 subscriptions.Add(PluginContext.Operations.RegisterPaymentSystem(paymentProcessor, false));
-                
-                // The watcher is disposed with the plugin, but this constructor subscribes it to
-                // no order stream and attaches no OnOrderDeleted handler.
-                subscriptions.Add(new OrderWatcher());
+
+                var orderWatcher = new OrderWatcher();
+                orderWatcher.OnOrderDeleted += OnOrderDeleted;
+                subscriptions.Add(PluginContext.Notifications.OrderChanged.Subscribe(orderWatcher));
+                subscriptions.Add(orderWatcher);
 
                 PluginContext.Log.Info("UDS payment processor register ok");
 
@@ -68,6 +70,23 @@ namespace Resto.Front.Api.UDS
             catch (Exception ex)
             {
                 PluginContext.Log.Error(ex.Message);
+            }
+        }
+
+        #endregion
+
+        #region Удаление заказа
+
+        /// <summary>
+        /// Drops the deleted order's pre-bill transaction info and its receipt when not completed.
+        /// </summary>
+        private static void OnOrderDeleted(object sender, IOrder order)
+        {
+            UDSHelper.DeleteTransactionInfo(order.Id);
+            var receipt = UdsServiceManager.Receipts.GetReceiptByOrderId(order.Id.ToString()).Result;
+            if (receipt != null && !receipt.IsCompleted)
+            {
+                UdsServiceManager.Receipts.Remove(receipt).Wait();
             }
         }
 

@@ -18,7 +18,6 @@ using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using UDS.Core.DTO;
-using UDS.Core.Extensions;
 using UDS.Core.Interfaces;
 using UDS.Core.Services;
 using UDSGame.IIKO.UI;
@@ -53,16 +52,18 @@ namespace Resto.Front.Api.UDS
 
             PluginContext.Log.Info("UDS payment proccessor init...");
 
-            PluginContext.Notifications.OrderStorned.Subscribe(
-                x => { OnOrderStorned(x); });
+            // Kept in subscriptions, so Dispose stops the handlers.
+            subscriptions = new CompositeDisposable
+            {
+                PluginContext.Notifications.OrderStorned.Subscribe(
+                    x => { OnOrderStorned(x); }),
 
-            PluginContext.Notifications.CashChequePrinting.Subscribe(x => CheckOrder(x));
-            PluginContext.Notifications.BeforeOrderBill.Subscribe(x => { OnBeforeOrderBill(x); });
-            PluginContext.Notifications.BillChequePrinting.Subscribe(x => OnBillChequePrinting(x));
-            PluginContext.Notifications.NavigatingToPaymentScreen.Subscribe(action => { OnNavigatingToPaymentScreen(action); });
-            PluginContext.Notifications.PaymentScreenUpdated.Subscribe(action => { OnPaymentScreenUpdated(action); });
-                        
-            subscriptions = new CompositeDisposable();
+                PluginContext.Notifications.CashChequePrinting.Subscribe(x => CheckOrder(x)),
+                PluginContext.Notifications.BeforeOrderBill.Subscribe(x => { OnBeforeOrderBill(x); }),
+                PluginContext.Notifications.BillChequePrinting.Subscribe(x => OnBillChequePrinting(x)),
+                PluginContext.Notifications.NavigatingToPaymentScreen.Subscribe(action => { OnNavigatingToPaymentScreen(action); }),
+                PluginContext.Notifications.PaymentScreenUpdated.Subscribe(action => { OnPaymentScreenUpdated(action); })
+            };
 
             PluginContext.Log.Info("UDS payment proccessor init ok");
         }
@@ -196,7 +197,7 @@ namespace Resto.Front.Api.UDS
             try   {UdsServiceManager.Operations.Refund(receipt).Wait();
                   // The local receipt is removed only after a successful refund. A failed refund
                   // leaves it in place so the refund can be retried.
-                  UdsServiceManager.Receipts.Remove(receipt);
+                  UdsServiceManager.Receipts.Remove(receipt).Wait();
                   PluginContext.Operations.AddNotificationMessage("Отмена транзакции UDS прошла успешно!.", "UDS");
                  }
             catch(Exception ex)
@@ -537,7 +538,7 @@ namespace Resto.Front.Api.UDS
                             UdsServiceManager.Operations.Refund(receipt).Wait();
                             // The receipt is removed before printing, so a printer failure cannot
                             // leave a refunded receipt that still looks completed.
-                            UdsServiceManager.Receipts.Remove(receipt);
+                            UdsServiceManager.Receipts.Remove(receipt).Wait();
                             viewManager.ChangeProgressBarMessage(
                                 "Печать Slip чека...");
                             PrintRefundUdsSlip(printer, receipt, order);

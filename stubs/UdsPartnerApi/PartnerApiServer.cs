@@ -142,7 +142,7 @@ namespace UdsPartnerApi
                         membershipTier = new { uid = customer.Tier.ToLowerInvariant(), name = customer.Tier, rate = customer.Rate, conditions = new { totalCashSpent = new { } } }
                     }
                 },
-                code = customer.Code,
+                code = string.IsNullOrWhiteSpace(code) ? null : customer.Code,
                 purchase = new
                 {
                     total,
