@@ -64,7 +64,7 @@ namespace UDS.Tests
             _plugin.Dispose();
             Assert.Empty(_front.PaymentSystems);
             Assert.Empty(_front.MenuButtons);
-            Assert.Empty(_front.CloseOrder(_front.CreateOrder(1, 10m)));
+            Assert.Null(_front.PrintBill(_front.CreateOrder(1, 10m)));
         }
 
         [Fact]
@@ -132,6 +132,18 @@ namespace UDS.Tests
             var failed = _front.AddPayment(second, _uds);
             Assert.Equal((decimal.MaxValue, 100m), (failed.MaxSum, second.ResultSum));
             Assert.Contains("ERROR Необходимо добавить скидку UDS в back office", _front.Log.Lines);
+        }
+
+        [Fact]
+        public void WithoutThePluginUserThePaymentIsNotChanged()
+        {
+            _front.Users.RemoveAll(x => x.Pin == "PLUGIN_USER_PIN");
+            var order = Identified(new StringInputDialogResult { Result = "123456" });
+
+            var item = _front.AddPayment(order, _uds);
+
+            Assert.Equal((decimal.MaxValue, 1000m, (string)null), (item.MaxSum, order.ResultSum, Receipt(order).PaymentTypeId));
+            Assert.Contains("WARN Cannot authenticate. Check pin for plugin user.", _front.Log.Lines);
         }
 
         [Fact]
