@@ -4,6 +4,7 @@ using Resto.Front.Api.InMemory;
 using Resto.Front.Api.UDS;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using UDS.Core.DTO;
 using UDS.Core.Interfaces;
 using UDS.Core.Services;
@@ -101,10 +102,10 @@ namespace UDS.Tests
         }
 
         [Fact]
-        public void ACodeStoredAtPreBillSkipsTheDialog()
+        public async Task ACodeStoredAtPreBillSkipsTheDialog()
         {
             var order = _front.CreateOrder(3, 500m);
-            UdsServiceManager.Customers.GetDiscount(new UdsDiscountRequest { DiscountCode = "123456", OrderAmount = 500m, OrderId = order.Id.ToString(), OrderNumber = "3" }, true).Wait();
+            await UdsServiceManager.Customers.GetDiscount(new UdsDiscountRequest { DiscountCode = "123456", OrderAmount = 500m, OrderId = order.Id.ToString(), OrderNumber = "3" }, true);
             UDSHelper.SaveTransactionInfo(new UdsTransactionInfo { OrderId = order.Id, UdsCode = "123456" });
 
             _front.CollectData(order, _uds);

@@ -26,7 +26,7 @@ namespace UDS.Core.DAL
     /// </summary>
     public abstract class UdsDbContext : DbContext
     {
-        public static readonly string DbPath = Path.Combine(FileSystem.CreateAppDataPath("UDS"), "uds.db");
+        private static readonly string DbPath = Path.Combine(FileSystem.CreateAppDataPath("UDS"), "uds.db");
 
         private static readonly object _lock = new object();
         private static bool _created;
