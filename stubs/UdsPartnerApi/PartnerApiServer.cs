@@ -182,9 +182,10 @@ namespace UdsPartnerApi
             {
                 return Error(400, "insufficientFunds", $"Not enough points: {customer.Points.ToString(CultureInfo.InvariantCulture)}");
             }
-            if (points > MaxPoints(customer, total))
+            var maxPoints = MaxPoints(customer, total);
+            if (points > maxPoints)
             {
-                return Error(400, "invalidChecksum", $"Points above the limit: {MaxPoints(customer, total).ToString(CultureInfo.InvariantCulture)}");
+                return Error(400, "invalidChecksum", $"Points above the limit: {maxPoints.ToString(CultureInfo.InvariantCulture)}");
             }
             var operation = new Operation
             {
