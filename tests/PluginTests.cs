@@ -3,6 +3,7 @@ using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.InMemory;
 using Resto.Front.Api.UDS;
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using UDS.Core.DTO;
@@ -77,6 +78,25 @@ namespace UDS.Tests
             Assert.Equal(("123456", false, 0m, 50m, 1000m), (receipt.DiscountCode, receipt.IsDiscountByPhone, receipt.PointsSpent, receipt.DiscountPercentAmount, receipt.TotalSum));
             Assert.Equal(_front.Cashier.Id.ToString(), receipt.CashierId);
             Assert.Contains(_front.Messages, x => x.StartsWith("Данные UDS успешно сохранены") && x.Contains("Анна Петрова"));
+        }
+
+        [Fact]
+        public void TheOwnLogIsWrittenInTheLogFolderOnlyWhenLoggingIsOn()
+        {
+            var on = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var off = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            foreach (var (folder, logging) in new[] { (on, true), (off, false) })
+            {
+                _plugin.Dispose();
+                _fixture.UseSettings(x => (x.LogFolder, x.IsLogging) = (folder, logging));
+                _plugin = new UdsIIkoPlugin();
+                Assert.Throws<PaymentActionFailedException>(() => Identified(new StringInputDialogResult { Result = "999999" }));
+            }
+            NLog.LogManager.Flush();
+            var text = new StreamReader(File.Open(Path.Combine(on, "UDS.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd();
+            Assert.Contains("[Error] Код ошибки: notFound, сообщение: Customer not found", text);
+            Assert.False(Directory.Exists(off));
+            Directory.Delete(on, true);
         }
 
         [Fact]
@@ -183,6 +203,20 @@ namespace UDS.Tests
             var error = Assert.Throws<PaymentActionFailedException>(() => _front.ReturnPayment(failing, failingItem));
             Assert.Equal("Операция возврата отменена пользователем!", error.Message);
             Assert.StartsWith("Внимание при отмене транзакции UDS", asked);
+        }
+
+        [Fact]
+        public void EmergencyCancelRefundsAndKeepsTheReceipt()
+        {
+            var customer = _fixture.Customer("123456");
+            var before = customer.Points;
+            var (order, item) = Paid("123456", 10m);
+
+            _front.EmergencyCancelPayment(order, item);
+
+            Assert.Equal(before, customer.Points);
+            Assert.NotNull(Receipt(order));
+            Assert.Contains(_front.Printer.Slips.Last().Elements("center"), x => (string)x.Attribute("left") == "Отмена транзакции");
         }
 
         [Fact]

@@ -168,6 +168,7 @@ namespace UDS.Tests
             UdsServiceManager.Log.LogEventInfo = x => seen += "I:" + x;
             UdsServiceManager.Log.LogEventWarn = x => seen += "W:" + x;
             UdsServiceManager.Log.LogEventError = x => seen += "E:" + x;
+            UdsServiceManager.Log.IsOwnLog = false;
             try
             {
                 UdsServiceManager.Log.LogInfo("a");

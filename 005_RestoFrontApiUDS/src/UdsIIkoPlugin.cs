@@ -34,6 +34,11 @@ namespace Resto.Front.Api.UDS
             UdsServiceManager.Log.LogEventError = LogError;
             UdsServiceManager.Log.LogEventInfo = LogInfo;
             UdsServiceManager.Log.LogEventWarn = LogWarn;
+            UdsServiceManager.Log.IsOwnLog = UdsServiceManager.AppSettings.Settings.IsLogging;
+            if (UdsServiceManager.Log.IsOwnLog)
+            {
+                Jalvivex.Log.LogService.Init(System.IO.Path.Combine(UdsServiceManager.AppSettings.Settings.LogFolder, "UDS.log"));
+            }
 
             var version = GetVersion();
 

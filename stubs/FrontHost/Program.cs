@@ -1,7 +1,8 @@
 // The start: a console stand-in of the restaurant front. It brings the in-memory front up, loads the
 // plug-in as the front does, and drives it with the cashier's commands read from standard input:
 //   settings URL COMPANY TOKEN | order N SUM | delivery N SUM | prebill N
-//   pay N code C|phone P|barcode B|card T POINTS | close N | return N | storno N | delete N | menu
+//   identify N code C|phone P|barcode B|card T | pay N code C|phone P|barcode B|card T POINTS
+//   close N | return N | cancel N | storno N | delete N | menu
 // A yes/no question from the plug-in is answered by the next input line.
 using Resto.Front.Api.Data.View;
 using Resto.Front.Api.InMemory;
@@ -70,16 +71,14 @@ namespace FrontHost
                     var bill = front.PrintBill(Find(words[1]));
                     Console.WriteLine("bill cheque: " + (bill?.BeforeFooter?.ToString() ?? "no UDS block"));
                     break;
+                case "identify":
+                    var identified = Find(words[1]);
+                    Identify(identified, words);
+                    Sums(identified);
+                    break;
                 case "pay":
                     var order = Find(words[1]);
-                    front.ViewManager.InputDialogResult = words[2] switch
-                    {
-                        "phone" => new PhoneInputDialogResult { PhoneNumber = words[3] },
-                        "barcode" => new BarcodeInputDialogResult { Barcode = words[3] },
-                        "card" => new CardInputDialogResult { Track2 = words[3] },
-                        _ => new StringInputDialogResult { Result = words[3] }
-                    };
-                    front.CollectData(order, uds);
+                    Identify(order, words);
                     var item = front.AddPayment(order, uds);
                     InMemoryFront.SetPaymentSum(item, Number(words[4]));
                     front.Pay(order, item);
@@ -95,11 +94,18 @@ namespace FrontHost
                     front.ReturnPayment(returned, returned.Payments.Last(x => x.Type == uds));
                     Sums(returned);
                     break;
+                case "cancel":
+                    var cancelled = Find(words[1]);
+                    front.EmergencyCancelPayment(cancelled, cancelled.Payments.Last(x => x.Type == uds));
+                    Sums(cancelled);
+                    break;
                 case "storno":
                     front.Storno(Find(words[1]));
                     break;
                 case "delete":
-                    front.DeleteOrder(Find(words[1]));
+                    var deleted = Find(words[1]);
+                    front.DeleteOrder(deleted);
+                    Sums(deleted);
                     break;
                 case "menu":
                     front.MenuButtons["UDS: настройки"]((front.ViewManager, front.Printer));
@@ -108,6 +114,18 @@ namespace FrontHost
                     Console.WriteLine("unknown command: " + words[0]);
                     break;
             }
+        }
+
+        private static void Identify(Order order, string[] words)
+        {
+            front.ViewManager.InputDialogResult = words[2] switch
+            {
+                "phone" => new PhoneInputDialogResult { PhoneNumber = words[3] },
+                "barcode" => new BarcodeInputDialogResult { Barcode = words[3] },
+                "card" => new CardInputDialogResult { Track2 = words[3] },
+                _ => new StringInputDialogResult { Result = words[3] }
+            };
+            front.CollectData(order, uds);
         }
 
         private static void Sums(Order order)

@@ -362,6 +362,12 @@ namespace Resto.Front.Api.InMemory
             order.Payments.Remove(item);
         }
 
+        public void EmergencyCancelPayment(Order order, PaymentItem item)
+        {
+            PaymentSystems[((PaymentType)item.Type).PaymentSystemKey].EmergencyCancelPayment(item.Sum, order.Id, item.Type.Id, Guid.NewGuid(), null, Cashier, Printer, ViewManager, null);
+            order.Payments.Remove(item);
+        }
+
         public List<CashCheque> CloseOrder(Order order)
         {
             var cheques = Notifications.CashChequePrinting.Raise(order.Id);
