@@ -38,13 +38,8 @@ namespace UDS.Tests
             LogService.Warn("warned");
             LogService.Error("  ");
             LogService.Write("");
-            NLog.LogManager.Flush();
 
-            string text;
-            using (var reader = new StreamReader(File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                text = reader.ReadToEnd();
-            }
+            var text = UdsFixture.ReadLog(file);
             Assert.Contains("[Debug] write LOGGER_LEVEL_DEBUG", text);
             Assert.Contains("[Info] write LOGGER_LEVEL_INFO", text);
             Assert.Contains("[Warn] write LOGGER_LEVEL_WARNING", text);

@@ -92,9 +92,7 @@ namespace UDS.Tests
                 _plugin = new UdsIIkoPlugin();
                 Assert.Throws<PaymentActionFailedException>(() => Identified(new StringInputDialogResult { Result = "999999" }));
             }
-            NLog.LogManager.Flush();
-            var text = new StreamReader(File.Open(Path.Combine(on, "UDS.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd();
-            Assert.Contains("[Error] Код ошибки: notFound, сообщение: Customer not found", text);
+            Assert.Contains("[Error] Код ошибки: notFound, сообщение: Customer not found", UdsFixture.ReadLog(Path.Combine(on, "UDS.log")));
             Assert.False(Directory.Exists(off));
             Directory.Delete(on, true);
         }

@@ -181,9 +181,8 @@ namespace UDS.Tests
                 UdsServiceManager.Log.IsOwnLog = false;
                 UdsServiceManager.Log.LogEventInfo = UdsServiceManager.Log.LogEventWarn = UdsServiceManager.Log.LogEventError = null;
             }
-            NLog.LogManager.Flush();
             Assert.Equal("I:aW:bE:c", seen);
-            var text = new StreamReader(File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd();
+            var text = UdsFixture.ReadLog(file);
             Assert.Equal(new[] { "[Warn] b", "[Error] c" }, text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Substring(x.IndexOf("][") + 1).Trim()));
         }
     }

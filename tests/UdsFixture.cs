@@ -45,6 +45,18 @@ namespace UDS.Tests
             return port;
         }
 
+        /// <summary>
+        /// The text of a log file that NLog still holds open, once NLog has flushed it.
+        /// </summary>
+        public static string ReadLog(string file)
+        {
+            NLog.LogManager.Flush();
+            using (var reader = new StreamReader(File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
         public PartnerCustomer Customer(string code) => Api.Data.Customers.First(x => x.Code == code);
 
         public void UseSettings(Action<IUdsAppSettings> change = null)

@@ -257,6 +257,8 @@ namespace Resto.Front.Api.InMemory
 
         private void Show(string line) => Output?.Invoke(line);
 
+        private IPaymentProcessor Processor(IPaymentType type) => PaymentSystems[((PaymentType)type).PaymentSystemKey];
+
         #region IOperationService
 
         public IOrder GetOrderById(Guid orderId) => Orders.First(x => x.Id == orderId);
@@ -327,14 +329,14 @@ namespace Resto.Front.Api.InMemory
         public void CollectData(Order order, PaymentType type)
         {
             Notifications.NavigatingToPaymentScreen.Raise((order, null, this, ViewManager, null));
-            PaymentSystems[type.PaymentSystemKey].CollectData(order.Id, type.Id, Cashier, Printer, ViewManager, null);
+            Processor(type).CollectData(order.Id, type.Id, Cashier, Printer, ViewManager, null);
         }
 
         public PaymentItem AddPayment(Order order, PaymentType type)
         {
             var item = new PaymentItem { Type = type };
             order.Payments.Add(item);
-            PaymentSystems[type.PaymentSystemKey].OnPaymentAdded(order, item, Cashier, this, Printer, ViewManager, null);
+            Processor(type).OnPaymentAdded(order, item, Cashier, this, Printer, ViewManager, null);
             Notifications.PaymentScreenUpdated.Raise((new PaymentScreenUpdatedContext(), ViewManager));
             return item;
         }
@@ -353,18 +355,18 @@ namespace Resto.Front.Api.InMemory
 
         public void Pay(Order order, PaymentItem item)
         {
-            PaymentSystems[((PaymentType)item.Type).PaymentSystemKey].Pay(item.Sum, order, item, Guid.NewGuid(), null, Cashier, this, Printer, ViewManager, null);
+            Processor(item.Type).Pay(item.Sum, order, item, Guid.NewGuid(), null, Cashier, this, Printer, ViewManager, null);
         }
 
         public void ReturnPayment(Order order, PaymentItem item)
         {
-            PaymentSystems[((PaymentType)item.Type).PaymentSystemKey].ReturnPayment(item.Sum, order.Id, item.Type.Id, Guid.NewGuid(), null, Cashier, Printer, ViewManager, null);
+            Processor(item.Type).ReturnPayment(item.Sum, order.Id, item.Type.Id, Guid.NewGuid(), null, Cashier, Printer, ViewManager, null);
             order.Payments.Remove(item);
         }
 
         public void EmergencyCancelPayment(Order order, PaymentItem item)
         {
-            PaymentSystems[((PaymentType)item.Type).PaymentSystemKey].EmergencyCancelPayment(item.Sum, order.Id, item.Type.Id, Guid.NewGuid(), null, Cashier, Printer, ViewManager, null);
+            Processor(item.Type).EmergencyCancelPayment(item.Sum, order.Id, item.Type.Id, Guid.NewGuid(), null, Cashier, Printer, ViewManager, null);
             order.Payments.Remove(item);
         }
 
