@@ -25,9 +25,11 @@ namespace UDS.Tests
             [JsonConverter(typeof(JSON.JSONConverter<Square>))]
             public IShape Shape { get; set; }
         }
+        [JsonConverter(typeof(JSON.JSONConverter<Circle>))]
+        public class Circle { public int Radius { get; set; } }
 
         [Fact]
-        public void LogServiceWritesEveryLevelToItsFileAndDropsBlankMessages()
+        public void LogServiceWritesEveryLevelToItsFileDropsBlankMessagesAndStopsWhenDisabled()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
             LogService.Init(file);
@@ -47,10 +49,14 @@ namespace UDS.Tests
             Assert.Contains("[Fatal] write LOGGER_LEVEL_FATAL_ERROR", text);
             Assert.Contains("[Warn] warned", text);
             Assert.Equal(6, text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+
+            LogService.DisableLogger();
+            LogService.Error("after disable");
+            Assert.DoesNotContain("after disable", UdsFixture.ReadLog(file));
         }
 
         [Fact]
-        public void JsonSerializeHonoursItsFlagsAndTheConverterReadsAnInterfaceAsT()
+        public void JsonSerializeHonoursItsFlagsAndTheConverterWorksOnAPropertyAndOnAClass()
         {
             var holder = new Holder();
             Assert.Equal("{}", JSON.Serialize(holder));
@@ -59,6 +65,9 @@ namespace UDS.Tests
 
             var read = JSON.Deserialize<Holder>("{\"Name\":\"a\",\"Shape\":{\"Side\":3}}");
             Assert.Equal(3, Assert.IsType<Square>(read.Shape).Side);
+
+            Assert.Equal("{\"Radius\":2}", JSON.Serialize(new Circle { Radius = 2 }));
+            Assert.Equal(5, JSON.Deserialize<Circle>("{\"Radius\":5}").Radius);
         }
 
         [Fact]

@@ -148,20 +148,20 @@ namespace UDS.Tests
             _front.DiscountTypes.Clear();
             var second = _front.CreateOrder(5, 100m);
             _front.CollectData(second, _uds);
-            var failed = _front.AddPayment(second, _uds);
-            Assert.Equal((decimal.MaxValue, 100m), (failed.MaxSum, second.ResultSum));
-            Assert.Contains("ERROR Необходимо добавить скидку UDS в back office", _front.Log.Lines);
+            var error = Assert.Throws<PaymentActionFailedException>(() => _front.AddPayment(second, _uds));
+            Assert.Equal(("Необходимо добавить скидку UDS в back office", 100m), (error.Message, second.ResultSum));
+            Assert.Empty(second.Payments);
         }
 
         [Fact]
-        public void WithoutThePluginUserThePaymentIsNotChanged()
+        public void WithoutThePluginUserThePaymentIsRefused()
         {
             _front.Users.RemoveAll(x => x.Pin == "PLUGIN_USER_PIN");
             var order = Identified(new StringInputDialogResult { Result = "123456" });
 
-            var item = _front.AddPayment(order, _uds);
+            Assert.Throws<PaymentActionFailedException>(() => _front.AddPayment(order, _uds));
 
-            Assert.Equal((decimal.MaxValue, 1000m, (string)null), (item.MaxSum, order.ResultSum, Receipt(order).PaymentTypeId));
+            Assert.Equal((0, 1000m, (string)null), (order.Payments.Count, order.ResultSum, Receipt(order).PaymentTypeId));
             Assert.Contains("WARN Cannot authenticate. Check pin for plugin user.", _front.Log.Lines);
         }
 
@@ -192,7 +192,7 @@ namespace UDS.Tests
 
             Assert.Equal(before, customer.Points);
             Assert.Null(Receipt(order));
-            Assert.Contains(_front.Printer.Slips.Last().Elements("center"), x => (string)x.Attribute("left") == "Отмена транзакции");
+            Assert.Contains(_front.Printer.Slips.Last().Elements("center"), x => x.Value == "Отмена транзакции");
 
             var (failing, failingItem) = Paid("123456", 10m);
             _fixture.UseSettings(x => x.Token = "wrong");
@@ -214,7 +214,7 @@ namespace UDS.Tests
 
             Assert.Equal(before, customer.Points);
             Assert.NotNull(Receipt(order));
-            Assert.Contains(_front.Printer.Slips.Last().Elements("center"), x => (string)x.Attribute("left") == "Отмена транзакции");
+            Assert.Contains(_front.Printer.Slips.Last().Elements("center"), x => x.Value == "Отмена транзакции");
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Jalvivex.Log
             // Removing every rule stops all output; it stays off until Init assigns a new
             // configuration.
             LogManager.Configuration.LoggingRules.Clear();
-            LogManager.Configuration.Reload();
+            LogManager.ReconfigExistingLoggers();
         }
 
         public static void Init(string fileName)

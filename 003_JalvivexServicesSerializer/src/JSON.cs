@@ -47,6 +47,17 @@ namespace Jalvivex.Services.Serializer
         public class JSONConverter<T> : JsonConverter
         {
             /// <summary>
+            /// Set while this converter hands the value back to the serializer, so a converter
+            /// attached to the class T is not picked again for the same value.
+            /// </summary>
+            [ThreadStatic]
+            private static bool _isPassing;
+
+            public override bool CanRead => !_isPassing;
+
+            public override bool CanWrite => !_isPassing;
+
+            /// <summary>
             /// Claims every type, so it must be attached to a specific property or class rather
             /// than added to global converters.
             /// </summary>
@@ -61,16 +72,19 @@ namespace Jalvivex.Services.Serializer
             /// </summary>
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                return serializer.Deserialize<T>(reader);
+                _isPassing = true;
+                try { return serializer.Deserialize<T>(reader); }
+                finally { _isPassing = false; }
             }
 
             /// <summary>
-            /// Passing the same serializer back would call this converter again if it were
-            /// registered globally.
+            /// The same serializer gets the value back with this converter switched off for it.
             /// </summary>
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
-                serializer.Serialize(writer, value);
+                _isPassing = true;
+                try { serializer.Serialize(writer, value); }
+                finally { _isPassing = false; }
             }
         }
     }

@@ -36,8 +36,7 @@ namespace Resto.Front.Api.UDS
 
             // The machine-wide store for this assembly, shared by all Windows users on the
             // terminal.
-            var storageFile = IsolatedStorageFile.GetMachineStoreForAssembly();
-
+            using (var storageFile = IsolatedStorageFile.GetMachineStoreForAssembly())
             using (IsolatedStorageFileStream fs = new IsolatedStorageFileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write, storageFile))
             {
                 serializer.WriteObject(fs, obj);
@@ -97,9 +96,10 @@ namespace Resto.Front.Api.UDS
             { 
                 var filename = $"{orderId}.order";
 
-                IsolatedStorageFile storageFile = IsolatedStorageFile.GetMachineStoreForAssembly();
-
-                storageFile.DeleteFile(filename);
+                using (IsolatedStorageFile storageFile = IsolatedStorageFile.GetMachineStoreForAssembly())
+                {
+                    storageFile.DeleteFile(filename);
+                }
             } 
             catch 
             {

@@ -4,6 +4,7 @@ using Resto.Front.Api.UI;
 using System;
 using System.Reactive.Disposables;
 using System.Threading;
+using System.Threading.Tasks;
 using UDS.Core.Interfaces;
 using UDS.Core.Services;
 using UDS.Core.UI.Services;
@@ -112,17 +113,19 @@ namespace Resto.Front.Api.UDS
             {
                 viewManager.ChangeProgressBarMessage("Инициализация настроек UDS...");
 
-                // The settings window needs an STA thread; the async lambda returns at its first
-                // real await, so the thread, and Join, may end before ShowSettings does.
-                Thread thread = new Thread(async () =>
+                // The settings window needs an STA thread; ShowSettings runs there up to its first
+                // real await, and the rest, with any error, is awaited here after Join.
+                Task settings = null;
+                Thread thread = new Thread(() =>
                 {
-                    await UdsViewService.ShowSettings(true);
+                    settings = UdsViewService.ShowSettings(true);
                 });
 
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 // Join blocks the calling thread until the new thread's lambda returns.
                 thread.Join();
+                settings.GetAwaiter().GetResult();
                 
             }
             catch (Exception ex)

@@ -327,8 +327,8 @@ namespace Resto.Front.Api.UDS
             var slip = new ReceiptSlip()
             {
                 Doc = new XElement("doc",
-                    new XElement("center", new XAttribute("right", PaymentSystemName)),
-                    new XElement("center", new XAttribute("left", "Отмена транзакции")),
+                    new XElement("center", PaymentSystemName),
+                    new XElement("center", "Отмена транзакции"),
                     new XElement("pair", new XAttribute("left", "ID транзакции"), new XAttribute("right", receipt.OperationId.ToString())),
                     new XElement("pair", new XAttribute("left", "Номер заказа"), new XAttribute("right", order == null ? "unknown" : order.Number.ToString())),
                     new XElement("pair", new XAttribute("left", "Сумма заказа"), new XAttribute("right", order == null ? "unknown" : order.FullSum.ToString())),
@@ -589,9 +589,10 @@ namespace Resto.Front.Api.UDS
             catch (Exception ex)
             {
                 string msg = UDSHelper.GetErrorMessage(ex);
-                // Errors are only logged. The payment item stays in the order with its original
-                // sum.
                 PluginContext.Log.Error(msg);
+                // Any failure is rethrown as PaymentActionFailedException so the front refuses the
+                // payment and shows the message.
+                throw new PaymentActionFailedException(msg);
             }
         }
 

@@ -336,7 +336,16 @@ namespace Resto.Front.Api.InMemory
         {
             var item = new PaymentItem { Type = type };
             order.Payments.Add(item);
-            Processor(type).OnPaymentAdded(order, item, Cashier, this, Printer, ViewManager, null);
+            try
+            {
+                Processor(type).OnPaymentAdded(order, item, Cashier, this, Printer, ViewManager, null);
+            }
+            catch (PaymentActionFailedException)
+            {
+                // A refused payment does not stay in the order.
+                order.Payments.Remove(item);
+                throw;
+            }
             Notifications.PaymentScreenUpdated.Raise((new PaymentScreenUpdatedContext(), ViewManager));
             return item;
         }

@@ -90,6 +90,10 @@ namespace UdsPartnerApi
             {
                 return Error(401, "unauthorized", "Wrong company id or token");
             }
+            if (!DateTime.TryParseExact(request.Headers["X-Timestamp"], "yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out _))
+            {
+                return Error(400, "badRequest", "X-Timestamp must be an ISO 8601 UTC time");
+            }
             var path = request.Url.AbsolutePath.TrimEnd('/');
             var body = request.HasEntityBody ? new StreamReader(request.InputStream).ReadToEnd() : "";
             if (request.HttpMethod == "GET" && path.EndsWith("/customers/find"))

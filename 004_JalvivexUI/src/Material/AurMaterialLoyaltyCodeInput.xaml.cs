@@ -151,9 +151,10 @@ namespace Jalvivex.UI.Material
 
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
-            if (CodeInputType == CodeInputKind.Phone)
+            if (CodeInputType == CodeInputKind.Phone && !string.IsNullOrEmpty(ClientCode))
             {
-                // The result handed back includes the country code, e.g. "+79161234567".
+                // The result handed back includes the country code, e.g. "+79161234567"; with no
+                // digits typed it stays empty, as after cancel.
                 ClientCode = CountryCode + ClientCode;
             }
             this.Close();

@@ -98,6 +98,11 @@ namespace Jalvivex.UI.Material
             // Quick-add buttons add their Tag to the current amount, e.g. 150 plus "+50" gives
             // 200.
             this.SumResult += val;
+            // The same cap as for typed digits.
+            if (MaxSum > 0)
+            {
+                SumResult = Math.Min(SumResult, MaxSum);
+            }
         }
 
         /// <summary>
@@ -134,8 +139,8 @@ namespace Jalvivex.UI.Material
         private void btnClear_Click(object sender, RoutedEventArgs e)
         {
             SumResult = 0;
-
-
+            // The next fractional digit goes to the first decimal again.
+            posAfterDelimitter = 0;
         }
     }
 }

@@ -2,6 +2,7 @@ using Jalvivex.Services.HTTP;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UDS.Core.Models;
 using UDS.Core.Services;
@@ -54,7 +55,7 @@ namespace UDS.Core.Helpers
             }
 
             var reqId = Guid.NewGuid().ToString();
-            var timestamp = DateTime.Now.ToString("yyyy-MM-ddT05hh:mm:ssZ");
+            var timestamp = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
             UdsServiceManager.Log.LogInfo("X-Origin-Request-Id: " + reqId +", X-Timestamp: "+ timestamp);
 
             var headers = new Dictionary<string, string>

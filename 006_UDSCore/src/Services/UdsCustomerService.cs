@@ -27,7 +27,7 @@ namespace UDS.Core.Services
                 ["total"] = receiptSum
             };
 
-            var url = urlAPI + $"/customers/find?{HTTPService.GetUrlQuery(args)}&exchangeCode={exchangeCode.ToString().ToLower()}";
+            var url = urlAPI + $"/customers/find?{HTTPService.GetUrlQuery(args)}";
 
             var headers = UdsHelper.GetUdsHeaders();
 

@@ -34,9 +34,9 @@ namespace UDS.Core.Services
 
             mapper = config.CreateMapper();
 
-            // Waits synchronously. A database error here surfaces while the singleton is being
-            // constructed.
-            this.GetSettings().Wait();
+            // Waits synchronously, on a pool thread so that a caller's UI context is not needed to
+            // finish. A database error here surfaces while the singleton is being constructed.
+            Task.Run(() => this.GetSettings()).Wait();
         }
 
         public IUdsAppSettings Settings => _settings;
