@@ -23,7 +23,7 @@ namespace UDS.Core.DTO
         /// (OperationCashier_v2  Информация о кассире на кассовом узле)
         ///</summary>
         [Newtonsoft.Json.JsonProperty("cashier")]
-        public IUDsOperationCashier Cashier { get; set; }
+        public IUdsOperationCashier Cashier { get; set; }
 
         ///<summary>
         /// Receipt  Детали чека на покупку
@@ -38,7 +38,7 @@ namespace UDS.Core.DTO
         [Newtonsoft.Json.JsonProperty("participant")]
         public IUdsOperationParticipant Participant { get; set; } = new UdsOperationParticipant();
 
-        public UdsOperation(UdsOperationParticipant participant, UDsOperationCashier cashier, UdsOperationReceipt receipt)
+        public UdsOperation(UdsOperationParticipant participant, UdsOperationCashier cashier, UdsOperationReceipt receipt)
         {
             this.Participant = participant;
             this.Cashier = cashier;

@@ -6,7 +6,7 @@ namespace UDS.Core.DTO
     /// Built only when a cashier id is present. The external id is the cashier id used by the
     /// register.
     /// </summary>
-    public class UDsOperationCashier : UDS.Core.Interfaces.IUDsOperationCashier
+    public class UdsOperationCashier : UDS.Core.Interfaces.IUdsOperationCashier
     {
         [JsonProperty("externalId")]
         public string ExternalId { get; set; }

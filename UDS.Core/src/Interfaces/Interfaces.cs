@@ -146,12 +146,12 @@ namespace UDS.Core.Interfaces
     {
         string Code { get; set; }
         string Nonce { get; set; }
-        IUDsOperationCashier Cashier { get; set; }
+        IUdsOperationCashier Cashier { get; set; }
         IUdsOperationReceipt Receipt { get; set; }
         IUdsOperationParticipant Participant { get; set; }
     }
 
-    public interface IUDsOperationCashier
+    public interface IUdsOperationCashier
     {
         string ExternalId { get; set; }
         string Name { get; set; }

@@ -94,7 +94,7 @@ namespace UDS.Core.Services
             // serializer then omits the whole "cashier" object.
             var cashier = string.IsNullOrWhiteSpace(receipt.CashierId) 
                 ? null 
-                : new UDsOperationCashier
+                : new UdsOperationCashier
                 {
                     ExternalId = receipt.CashierId,
                     Name = receipt.CashierName
