@@ -162,7 +162,7 @@ namespace Resto.Front.Api.UDS
             {
                 checkOrder.BeforeFooter = new XElement("doc",
                     new XElement("line"),
-                    new XElement("center", $"Скидка UDS"),
+                    new XElement("center", "Скидка UDS"),
                     new XElement("line"),
                     new XElement("left", "Код Скидки " + RequestDiscountResult.Receipt.ClientCode),
                     new XElement("left", "Клиент " + RequestDiscountResult.Customer.User.DisplayName),

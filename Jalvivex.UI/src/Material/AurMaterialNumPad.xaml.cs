@@ -50,14 +50,14 @@ namespace Jalvivex.UI.Material
 
             ///поиск позиции дробной части относительно конца 
             /// так как иногда дробная часть может быть .00 длиной в 3 символа, а иногда .0 длиной в 2 символа
-            var delimublePosition = txtSum.Text.Length - 2;
+            var fractionPosition = txtSum.Text.Length - 2;
             if (isDelimitter)
             {
                 // Restarts at the first fractional digit when not yet started or when the digits
                 // would run past the end.
                 if (posAfterDelimitter == 0 || posAfterDelimitter + val.Length > txtSum.Text.Length)
                 {
-                    posAfterDelimitter = delimublePosition;
+                    posAfterDelimitter = fractionPosition;
                 }
                 // Overwrites digits in place instead of inserting, so the text keeps two decimals:
                 // "12.00" then "5" gives "12.50".
@@ -75,8 +75,8 @@ namespace Jalvivex.UI.Material
             else
             {
                 // Integer digits go just before the point: "12.00" then "3" gives "123.00".
-                var delimutterPos = txtSum.Text.IndexOf(".");
-                txtSum.Text = txtSum.Text.Insert(delimutterPos, val);
+                var pointPosition = txtSum.Text.IndexOf(".");
+                txtSum.Text = txtSum.Text.Insert(pointPosition, val);
             }
 
             // A zero MaxSum means no cap.

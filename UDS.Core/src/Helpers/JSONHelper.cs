@@ -15,7 +15,7 @@ namespace UDS.Core.Helpers
                 NullValueHandling = nv
             };
 
-            return JsonConvert.SerializeObject((object)obj, jss);
+            return JsonConvert.SerializeObject(obj, jss);
         }
     }
 }
